@@ -106,7 +106,7 @@ namespace Telerik.Personalization.Data
 		/// GetPrimaryKey returns a null key.
 		/// </summary>
 		[IntegerValue(AutoGenID=true)]
-		[NControlProperty(NControlPropertyTypes.Primary)]
+		[NControlProperty(NControlPropertyTypes.PrimaryKey)]
 		public virtual int ID
 		{
 			get
