@@ -21,6 +21,21 @@ namespace Example
 		/// <param name="userName">The name of the member.</param>
 		public static void SignUp(string userName)
 		{
+			Sql(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Users.sql")));
+
+			if (Membership.GetUser(userName) == null)
+			{
+				Membership.CreateUser(userName, "example-password", userName + "@example.com");
+			}
+		}
+
+		/// <summary>
+		/// Runs SQL on the database of the "Personalization" connection string.
+		/// </summary>
+		/// <param name="sql">The SQL to run.</param>
+		/// <returns>The first column of the first row that the SQL gives, or null.</returns>
+		public static object Sql(string sql)
+		{
 			ConnectionStringSettings settings = ConfigurationManager.ConnectionStrings["Personalization"];
 			using (DbConnection connection = DbProviderFactories.GetFactory(settings.ProviderName).CreateConnection())
 			{
@@ -28,14 +43,9 @@ namespace Example
 				connection.Open();
 				using (DbCommand command = connection.CreateCommand())
 				{
-					command.CommandText = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Users.sql"));
-					command.ExecuteNonQuery();
+					command.CommandText = sql;
+					return command.ExecuteScalar();
 				}
-			}
-
-			if (Membership.GetUser(userName) == null)
-			{
-				Membership.CreateUser(userName, "example-password", userName + "@example.com");
 			}
 		}
 

@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Specialized;
-using System.Configuration;
-using System.Data.Common;
 using System.IO;
 using System.Web;
 
@@ -66,24 +64,6 @@ namespace Tests
 			key.Application = "Tests";
 			key.Name = name;
 			return (Variable)OdbClass.LoadByPrimaryKey(key, DataConnection.DefaultProvider, ObDataCache.Current);
-		}
-
-		/// <summary>
-		/// Runs SQL on the test's database and gives the first column of its first row.
-		/// </summary>
-		protected static object Sql(string sql)
-		{
-			ConnectionStringSettings settings = ConfigurationManager.ConnectionStrings["Personalization"];
-			using (DbConnection connection = DbProviderFactories.GetFactory(settings.ProviderName).CreateConnection())
-			{
-				connection.ConnectionString = settings.ConnectionString;
-				connection.Open();
-				using (DbCommand command = connection.CreateCommand())
-				{
-					command.CommandText = sql;
-					return command.ExecuteScalar();
-				}
-			}
 		}
 	}
 }

@@ -70,7 +70,7 @@ namespace Tests
 		public void Initialize_UpgradesOnlyWhenTheStoredVersionIsOlderOrUnreadable()
 		{
 			Start();
-			Sql("DROP TABLE sf_Personalization");
+			Host.Sql("DROP TABLE sf_Personalization");
 
 			NolicsProvider same = Start();
 			Assert.Equal("NolicsPersonalizationProvider", same.Description);
@@ -82,7 +82,7 @@ namespace Tests
 			Assert.Equal(CurrentVersion, LoadVariable("assemblyVersion").Value);
 
 			SetStoredVersion("not a version");
-			Sql("DROP TABLE sf_Personalization");
+			Host.Sql("DROP TABLE sf_Personalization");
 			Start();
 			Assert.Equal(0, Rows("size", "page"));
 		}
@@ -124,7 +124,7 @@ namespace Tests
 			provider.SaveModuleValue("bob", "size", "page", 1);
 			provider.SaveModuleValue("", "size", "page", 1);
 			provider.SaveModuleValue("alice", "", "page", 1);
-			Assert.Equal(0L, Sql("SELECT count(*) FROM sf_Personalization"));
+			Assert.Equal(0L, Host.Sql("SELECT count(*) FROM sf_Personalization"));
 
 			// A row stored for a name that is no member is not read.
 			PersonalizationValue row = new PersonalizationValue();
@@ -149,7 +149,7 @@ namespace Tests
 
 			Assert.Throws<SerializationException>(() => provider.SaveModuleValue("alice", "size", "page", new Neither(1)));
 			Assert.Throws<LengthException>(() => provider.SaveModuleValue("alice", new string('k', 257), "page", 1));
-			Assert.Equal(0L, Sql("SELECT count(*) FROM sf_Personalization"));
+			Assert.Equal(0L, Host.Sql("SELECT count(*) FROM sf_Personalization"));
 		}
 
 		[Fact]
