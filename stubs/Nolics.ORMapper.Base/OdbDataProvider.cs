@@ -63,13 +63,12 @@ namespace Nolics.ORMapper.Base
 		internal readonly string Table;
 		internal readonly List<KeyValuePair<string, string>> Columns = new List<KeyValuePair<string, string>>();
 		internal readonly List<string> Keys;
-		internal readonly Dictionary<string, List<string>> Indexes = new Dictionary<string, List<string>>();
+		internal readonly Dictionary<string, SortedList<int, string>> Indexes = new Dictionary<string, SortedList<int, string>>();
 
 		private Mapping(Type type)
 		{
 			Table = ((NObjectAttribute)Attribute.GetCustomAttribute(type, typeof(NObjectAttribute))).TableName;
 			SortedList<int, string> keys = new SortedList<int, string>();
-			Dictionary<string, SortedList<int, string>> indexes = new Dictionary<string, SortedList<int, string>>();
 			foreach (PropertyInfo property in type.GetProperties())
 			{
 				ValueAttribute value = (ValueAttribute)Attribute.GetCustomAttribute(property, typeof(ValueAttribute));
@@ -85,18 +84,14 @@ namespace Nolics.ORMapper.Base
 				}
 				foreach (IndexAttribute index in property.GetCustomAttributes(typeof(IndexAttribute), true))
 				{
-					if (!indexes.ContainsKey(index.Name))
+					if (!Indexes.ContainsKey(index.Name))
 					{
-						indexes[index.Name] = new SortedList<int, string>();
+						Indexes[index.Name] = new SortedList<int, string>();
 					}
-					indexes[index.Name].Add(index.Order, property.Name);
+					Indexes[index.Name].Add(index.Order, property.Name);
 				}
 			}
 			Keys = new List<string>(keys.Values);
-			foreach (KeyValuePair<string, SortedList<int, string>> index in indexes)
-			{
-				Indexes[index.Key] = new List<string>(index.Value.Values);
-			}
 		}
 
 		internal static Mapping Of(Type type)
@@ -146,10 +141,10 @@ namespace Nolics.ORMapper.Base
 					List<string> columns = mapping.Columns.ConvertAll(column => column.Key + " " + column.Value);
 					Execute(connection, null, "CREATE TABLE IF NOT EXISTS " + mapping.Table + " ("
 						+ string.Join(", ", columns) + ", PRIMARY KEY (" + string.Join(", ", mapping.Keys) + "))");
-					foreach (KeyValuePair<string, List<string>> index in mapping.Indexes)
+					foreach (KeyValuePair<string, SortedList<int, string>> index in mapping.Indexes)
 					{
 						Execute(connection, null, "CREATE INDEX IF NOT EXISTS " + index.Key + " ON " + mapping.Table
-							+ " (" + string.Join(", ", index.Value) + ")");
+							+ " (" + string.Join(", ", index.Value.Values) + ")");
 					}
 				}
 			}
