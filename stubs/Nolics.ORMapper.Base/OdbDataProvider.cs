@@ -21,16 +21,12 @@ namespace Nolics.ORMapper.Base
 		/// <summary>
 		/// Registers the assembly's mapped classes, so that Upgrade creates their tables.
 		/// </summary>
-		/// <param name="reset">Whether classes registered before are dropped first.</param>
+		/// <param name="reset">Not used by the stand-in; registering again is harmless.</param>
 		/// <param name="assembly">The assembly that holds the mapped classes.</param>
 		public static void Initialize(bool reset, Assembly assembly)
 		{
 			lock (registered)
 			{
-				if (reset)
-				{
-					registered.Clear();
-				}
 				foreach (Type type in assembly.GetTypes())
 				{
 					if (type.IsDefined(typeof(DataSourceAttribute), false) && !registered.Contains(type))
