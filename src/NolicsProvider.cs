@@ -582,6 +582,10 @@ namespace Telerik.Personalization.Data
 				catch (SerializationException)
 				{
 				}
+				catch (ArgumentNullException)
+				{
+					// BinaryFormatter takes no null value; the XML form holds it.
+				}
 			}
 
 			string xmlValue = null;
@@ -634,13 +638,10 @@ namespace Telerik.Personalization.Data
 					transaction.Join(row);
 				}
 
-				// A form that could not be produced leaves the existing stored column untouched.
-				// An updated row can therefore hold a new XML value beside an older binary value,
-				// and Get prefers the binary one.
-				if (binaryValue != null && binaryValue.Length > 0)
-				{
-					row.BinaryValue = binaryValue;
-				}
+				// The binary column always takes the new form, or none, so that Get, which prefers
+				// it, never reads an older value. An XML form that could not be produced leaves the
+				// stored XML column untouched.
+				row.BinaryValue = binaryValue;
 
 				if (!string.IsNullOrEmpty(xmlValue))
 				{
@@ -818,11 +819,10 @@ namespace Telerik.Personalization.Data
 			{
 				if (xmlWriter != null)
 				{
-					// The serializer uses the runtime type of target, so a null value throws
-					// NullReferenceException here, outside the InvalidOperationException catch in
-					// Set. Deserialization uses typeof(T), so a derived runtime type may not read
-					// back as T.
-					XmlSerializer xmlSerializer = new XmlSerializer(target.GetType());
+					// The serializer uses typeof(T), as deserialization does: a null value is
+					// written as nil, and a value of a derived type throws InvalidOperationException,
+					// which Set catches.
+					XmlSerializer xmlSerializer = new XmlSerializer(typeof(T));
 					xmlSerializer.Serialize(xmlWriter, target);
 				}
 			}
@@ -844,8 +844,7 @@ namespace Telerik.Personalization.Data
 			{
 				using (XmlReader xmlReader = XmlReader.Create(stringReader))
 				{
-					// The XML must have been written for T itself; see the runtime type used on
-					// serialization.
+					// XmlSerialize writes the XML for T itself.
 					XmlSerializer xmlSerializer = new XmlSerializer(typeof(T));
 					return (T)xmlSerializer.Deserialize(xmlReader);
 				}

@@ -22,6 +22,10 @@ namespace Tests
 		public string Text;
 	}
 
+	public class DerivedXmlOnly : XmlOnly
+	{
+	}
+
 	public class Neither
 	{
 		public Neither(int value)
@@ -98,6 +102,10 @@ namespace Tests
 			Assert.Equal(12, provider.GetModuleValue<int>("alice", "size", "page"));
 			Assert.Equal(7, provider.GetModuleValue("alice", "width", "page", 7));
 			Assert.Equal(1, Rows("size", "page"));
+
+			provider.SaveModuleValue("alice", "title", "page", "home");
+			provider.SaveModuleValue<string>("alice", "title", "page", null);
+			Assert.Null(provider.GetModuleValue("alice", "title", "page", "none"));
 		}
 
 		[Fact]
@@ -148,6 +156,7 @@ namespace Tests
 			NolicsProvider provider = Start();
 
 			Assert.Throws<SerializationException>(() => provider.SaveModuleValue("alice", "size", "page", new Neither(1)));
+			Assert.Throws<SerializationException>(() => provider.SaveModuleValue<XmlOnly>("alice", "size", "page", new DerivedXmlOnly()));
 			Assert.Throws<LengthException>(() => provider.SaveModuleValue("alice", new string('k', 257), "page", 1));
 			Assert.Equal(0L, Host.Sql("SELECT count(*) FROM sf_Personalization"));
 		}
