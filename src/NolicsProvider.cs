@@ -596,6 +596,10 @@ namespace Telerik.Personalization.Data
 			catch (InvalidOperationException)
 			{
 			}
+			catch (NotSupportedException)
+			{
+				// XmlSerializer takes no dictionary or interface type; the binary form holds it.
+			}
 
 			// Only when neither form could be produced does the save fail, and it fails before any
 			// database work starts.
