@@ -118,14 +118,14 @@ namespace Tests
 
 			Assert.Equal("binary", provider.GetModuleValue<Both>("alice", "both", "page").Text);
 			Assert.Equal("xml", provider.GetModuleValue<XmlOnly>("alice", "xml", "page").Text);
-
-			// XmlSerializer takes no dictionary; the binary form alone holds it.
-			provider.SaveModuleValue("alice", "map", "page", new Dictionary<string, int> { { "a", 1 } });
-			Assert.Equal(1, provider.GetModuleValue<Dictionary<string, int>>("alice", "map", "page")["a"]);
 			Assert.NotEmpty(GetPersonalizationQuery.GetResults("page", "both", "alice", "Tests")[0].BinaryValue);
 			PersonalizationValue xmlRow = GetPersonalizationQuery.GetResults("page", "xml", "alice", "Tests")[0];
 			Assert.Null(xmlRow.BinaryValue);
 			Assert.Contains("<Text>xml</Text>", xmlRow.XmlValue);
+
+			// XmlSerializer takes no dictionary; the binary form alone holds it.
+			provider.SaveModuleValue("alice", "map", "page", new Dictionary<string, int> { { "a", 1 } });
+			Assert.Equal(1, provider.GetModuleValue<Dictionary<string, int>>("alice", "map", "page")["a"]);
 		}
 
 		[Fact]
