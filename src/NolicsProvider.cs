@@ -758,7 +758,7 @@ namespace Telerik.Personalization.Data
 		}
 
 		/// <summary>
-		/// Binaries the serialize object.
+		/// Serializes an object to a byte array.
 		/// </summary>
 		/// <typeparam name="T">The type of the object to serialize.</typeparam>
 		/// <param name="target">The target object to serialize.</param>
@@ -786,7 +786,7 @@ namespace Telerik.Personalization.Data
 		}
 
 		/// <summary>
-		/// Binaries the deserialize object.
+		/// Deserializes an object from a byte array.
 		/// </summary>
 		/// <typeparam name="T">The type of the object to deserialize.</typeparam>
 		/// <param name="binaryValue">The data containing the object to deserialize.</param>
