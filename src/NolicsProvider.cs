@@ -556,7 +556,7 @@ namespace Telerik.Personalization.Data
 
 		#endregion
 
-		#region
+		#region Storage
 
 		/// <summary>
 		/// Saves the value for the specified user, specified key, specified module in the specified transaction.
@@ -926,7 +926,7 @@ namespace Telerik.Personalization.Data
 		}
 
 		#endregion
-	}
 
-	#endregion
+		#endregion
+	}
 }
